@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices.Expando;
-using AutoRobo.ClientLib.PageHooks.Properties;
 using AutoRobo.ClientLib.PageHooks.Views;
 using AutoRobo.WebApi;
 using AutoRobo.WebApi.Entities;

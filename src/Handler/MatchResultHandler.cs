@@ -13,7 +13,6 @@ using System.Linq;
 using System.Runtime.InteropServices.Expando;
 using AutoRobo.Core;
 using AutoRobo.Core.Actions;
-using AutoRobo.Core.ActionBuilder;
 using AutoRobo.Core.Models;
 using AutoRobo.WebApi;
 using AutoRobo.WebApi.Entities;
@@ -23,7 +22,6 @@ using mshtml;
 using AutoRobo.ClientLib.PageHooks.Handler.Recognize;
 using System.Windows.Forms;
 using AutoRobo.ClientLib.PageHooks.Views;
-using WatiN.Core.DialogHandlers;
 using AutoRobo.ClientLib.PageHooks.Models;
 using AutoRobo.ClientLib.PageServices;
 

@@ -14,7 +14,7 @@ namespace AutoRobo.ClientLib.PageHooks.Handler.Recognize
     {
         private FakeHttpContext _context;
 
-        protected log4net.ILog logger = log4net.LogManager.GetLogger(typeof(AutoLoginHandler));
+        protected log4net.ILog logger = log4net.LogManager.GetLogger(typeof(HashCodeRecognizer));
 
         public bool Recognize(ScriptObject so)
         {
