@@ -3,13 +3,11 @@
  * registers the signed-in identity, builds the event object from Key=Value arguments, calls the
  * named handler, raises the user's clicks, runs the browser's message loop and prints the result
  * and the page.
- * Usage: Example.exe <Handler|SimilartyCompare|Values> <page.html> <url> [Key=Value]... [--click xpath]... [--no-mock-user]
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using AutoRobo.ClientLib.PageHooks;
 using AutoRobo.ClientLib.PageHooks.Handler;
 using AutoRobo.ClientLib.PageHooks.ProtocolItems;
@@ -66,8 +64,6 @@ namespace Example
             else
                 Console.WriteLine("Result: " + view.GetType().Name + "\nContinue: " + view.Continue + "\nModel: " + JsonConvert.SerializeObject(view.Model));
             Console.WriteLine("Url: " + context.PageUrl + "\nForm: " + string.Join(" ", FormValues(context).Select(p => p.Key + "=" + p.Value)));
-            foreach (var window in context.Windows)
-                Console.WriteLine("Window: " + window.LocationUrl + " " + Regex.Replace(window.GetActiveDocument().body.innerText, @"\s+", " ").Trim());
             return 0;
         }
 
@@ -84,11 +80,7 @@ namespace Example
             return new FakeHttpContext(browser);
         }
 
-        /// <summary>
-        /// Calls a handler of AutoRobo.ClientLib.PageHooks.Handler by name: HandleRequest for a page
-        /// load, Process when the event has an EventType or the handler has no HandleRequest.
-        /// SimilartyCompare gives the match of a script built from the event's values.
-        /// </summary>
+        /// <summary>HandleRequest for a page load, Process for an event (EventType) or a processor.</summary>
         public static object Call(string handlerName, FakeHttpContext context, Expando expando)
         {
             if (handlerName == "SimilartyCompare")

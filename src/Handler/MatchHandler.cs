@@ -41,7 +41,7 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
 
         private IResult MatchScript(string url)
         {
-            var allScripts = GetWebSiteList(url);
+            var allScripts = new List<ScriptObject>(GetWebSiteList(url));
             foreach (var item in allScripts)
             {
                 var script = item;
