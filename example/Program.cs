@@ -63,7 +63,7 @@ namespace Example
                 Console.WriteLine("Match: " + result);
             else
                 Console.WriteLine("Result: " + view.GetType().Name + "\nContinue: " + view.Continue + "\nModel: " + JsonConvert.SerializeObject(view.Model));
-            Console.WriteLine("Url: " + context.PageUrl + "\nForm: " + string.Join(" ", FormValues(context).Select(p => p.Key + "=" + p.Value)));
+            Console.WriteLine("Url: " + context.PageUrl + "\nForm: " + FormValues(context));
             return 0;
         }
 
@@ -80,7 +80,7 @@ namespace Example
             return new FakeHttpContext(browser);
         }
 
-        /// <summary>HandleRequest for a page load, Process for an event (EventType) or a processor.</summary>
+        /// <summary>HandleRequest for a page load, Process for an event (EventType) or a handler without HandleRequest.</summary>
         public static object Call(string handlerName, FakeHttpContext context, Expando expando)
         {
             if (handlerName == "SimilartyCompare")
@@ -97,11 +97,12 @@ namespace Example
             return ((IRequestProcessor)instance).Process(context, expando);
         }
 
-        public static Dictionary<string, string> FormValues(FakeHttpContext context)
+        /// <summary>The named inputs and selects as "name=value", separated by spaces.</summary>
+        public static string FormValues(FakeHttpContext context)
         {
-            return context.Browser.GetElementsByTag("input").Concat(context.Browser.GetElementsByTag("select"))
+            return string.Join(" ", context.Browser.GetElementsByTag("input").Concat(context.Browser.GetElementsByTag("select"))
                 .Where(e => e.getAttribute("name", 0) != null)
-                .ToDictionary(e => (string)e.getAttribute("name", 0), e => (string)e.getAttribute("value", 0));
+                .Select(e => e.getAttribute("name", 0) + "=" + e.getAttribute("value", 0)));
         }
     }
 }

@@ -46,8 +46,6 @@ public class JobTests
         return Program.Call(handler, _context, expando);
     }
 
-    string Form_() { return string.Join(" ", Program.FormValues(_context).Select(p => p.Key + "=" + p.Value)); }
-
     static string Ids(object result) { return string.Join(",", ((List<ScriptObject>)((IResult)result).Model).Select(s => s.Id)); }
 
     static string Read(string path) { return HttpRequestWapper.GetData(StringHelper.Domain + "/" + path, "t"); }
@@ -103,7 +101,7 @@ public class JobTests
         Assert.Contains("Name=\"Typing\" XPath=\"/html[1]/body[1]/form[1]/input[1]\" Value=\"alice\"", mark);
         Call("MatchResultHandler", Shop, Blank, script);
         _context.CoreBrowser.DoEvents();
-        Assert.Equal("user=alice note= city=b", Form_());
+        Assert.Equal("user=alice note= city=b", Program.FormValues(_context));
     }
 
     [Fact]
@@ -112,7 +110,7 @@ public class JobTests
         ServerApiInvoker.PostRecordMark("u1", "r2", "<Actions/>");
         Call("MatchResultHandler", Shop, Blank, "MatchScript={\"Id\":\"r2\"}");
         _context.CoreBrowser.DoEvents();
-        Assert.Equal("user= note= city=a", Form_());
+        Assert.Equal("user= note= city=a", Program.FormValues(_context));
         Call("MatchResultHandler", Shop, Form, "MatchScript={\"ModelId\":\"-1\"}");
         _context.CoreBrowser.RaiseClick("//input[1]");
         _context.CoreBrowser.RaiseClick("//button");
@@ -150,7 +148,7 @@ public class JobTests
         using (Answer(ok))
             Assert.IsType<EmptyResult>(Call("MatchResultHandler", Shop, Form, "MatchScript={\"Id\":\"s1\",\"ModelId\":\"m1\"}"));
         _context.CoreBrowser.DoEvents();
-        Assert.Equal(form, Form_());
+        Assert.Equal(form, Program.FormValues(_context));
     }
 
     [Fact]
@@ -168,7 +166,7 @@ public class JobTests
         Assert.IsType<RegisterResultView>(result);
         Assert.Equal("{\"Id\":\"s5\"}", result.Model);
         Assert.False(_context.EnableTracing);
-        Assert.Equal("user=newuser note= city=a", Form_());
+        Assert.Equal("user=newuser note= city=a", Program.FormValues(_context));
     }
 
     [Fact]
@@ -185,7 +183,7 @@ public class JobTests
     {
         Assert.IsType<RegisterEmailResultView>(Call("RegisterEmailHandler", Shop, Form));
         _context.CoreBrowser.DoEvents();
-        Assert.Equal("user=alice note=mu1@mail.test city=b", Form_());
+        Assert.Equal("user=alice note=mu1@mail.test city=b", Program.FormValues(_context));
     }
 
     [Theory]
