@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using AutoRobo.ClientLib.PageHooks;
+using AutoRobo.ClientLib.PageHooks.Handler;
 using AutoRobo.ClientLib.PageHooks.Views;
 using AutoRobo.ClientLib.PageServices;
 using AutoRobo.WebApi;
@@ -64,6 +65,8 @@ public class JobTests
         s3.Remove();
         try { Assert.Equal("s3,s4", Ids(Call("MatchHandler", Blog, Form, "EventType=MatchResult"))); }
         finally { scripts.Insert(2, s3); }
+        ServiceLocator.Instance.Register<ICustomIdentity>(new SignInIdentity(false));
+        Assert.Equal("s1,s2,s5", Ids(Call("MatchHandler", Shop, Form)));
     }
 
     [Theory]
@@ -71,6 +74,7 @@ public class JobTests
     [InlineData("1", "Nowhere", false)]
     [InlineData("2", "form.login #ff0000@@@", true)]
     [InlineData("2", "table.login", false)]
+    [InlineData("2", "form#login.login", true)]
     [InlineData("3", "//table|//form[@id='login']", true)]
     [InlineData("3", "//table", false)]
     [InlineData("3", "//[", false)]
@@ -116,6 +120,22 @@ public class JobTests
         _context.CoreBrowser.RaiseClick("//button");
         _context.CoreBrowser.DoEvents();
         Assert.Equal("[]", Read("api/RecordMark?UserId=u1&ScriptId="));
+    }
+
+    [Fact]
+    public void J4_ANewRecordingDropsTheClicksOfOneThatEndedWithoutTheMarker()
+    {
+        var handler = new MatchResultHandler();
+        _context = Program.Open(File.ReadAllText(Path.Combine(Pages, Form)), Shop);
+        foreach (var id in new[] { "r3", "r4" })
+        {
+            var expando = new Expando();
+            expando.SetProperty("MatchScript", "{\"Id\":\"" + id + "\"}");
+            handler.Process(_context, expando);
+            _context.CoreBrowser.RaiseClick(id == "r3" ? "//input[1]" : "//button");
+            _context.CoreBrowser.DoEvents();
+        }
+        Assert.Equal("[]", Read("api/RecordMark?UserId=u1&ScriptId=r4"));
     }
 
     static Timer Answer(bool ok)

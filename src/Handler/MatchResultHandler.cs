@@ -31,8 +31,8 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
     {
         private MyBrowser _browser;
         /// <summary>
-        /// Holds the elements clicked since the last save. The list is kept across Record calls and
-        /// is emptied only by RecordProcessor.
+        /// Holds the elements clicked since the last save. Record empties it when a recording starts,
+        /// and RecordProcessor after a save.
         /// </summary>
         private List<IHTMLElement> _elementList = new List<IHTMLElement>();
         private string _memberScriptId;
@@ -73,6 +73,7 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
                 schemaObjectId = frm.SchemaObjectId;
                 bool appendOutLink = frm.AppendOutLink;
             }
+            frm.Dispose();
             if (schemaObjectId == "-1")
             {
                 return new EmptyResult();
@@ -94,6 +95,7 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
 
         private void Record(string modelId,string memberScriptId,string schemaObjectId)
         {
+            _elementList.Clear();
             // Removing the handler before adding it keeps a single subscription even when Record
             // runs again on the same browser; removing a handler that is not attached does
             // nothing.

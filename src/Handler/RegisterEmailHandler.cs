@@ -25,7 +25,7 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
 
         public IResult Process(FakeHttpContext context, IExpando expando)
         {
-            var uri = string.Format(ServerApiInvoker.Domain + "api/RegisterEmail?email={0}", Identity.MockUser.Email);
+            var uri = string.Format(ServerApiInvoker.Domain + "api/RegisterEmail?email={0}", System.Uri.EscapeDataString(Identity.MockUser.Email));
             var json = HttpRequestWapper.GetData(uri, Identity.Ticket);
             // The reply text is used as the action script exactly as received;
             // LocalScriptRepository does no parsing.

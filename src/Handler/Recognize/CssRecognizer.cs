@@ -23,9 +23,9 @@ namespace AutoRobo.ClientLib.PageHooks.Handler.Recognize
         public bool Recognize(ScriptObject so)
         {
             var cssStyle = Regex.Replace(so.Similarity, @"\s+", string.Empty);
-            // After all whitespace is removed, a '#' with the next six characters and any rgb(...)
+            // After all whitespace is removed, a '#' with six hex digits and any rgb(...)
             // group are cut out, then every "@@@". For example, "a.b #ff0000" becomes "a.b".
-            cssStyle = Regex.Replace(cssStyle, @"(#\S{6}|rgb\(.*?\))", string.Empty);
+            cssStyle = Regex.Replace(cssStyle, @"(#[0-9a-fA-F]{6}(?![\w-])|rgb\(.*?\))", string.Empty);
             cssStyle = cssStyle.Replace("@@@", string.Empty);
             logger.Info("css select >>" + cssStyle);
             return Context.Browser.Any(cssStyle);
