@@ -3,8 +3,8 @@
  * model of a DefaultView with Continue set to false. HandleRequest stores the request and its
  * context before matching, and Process reaches MatchScript only for the MatchResult and
  * MatchResultIfError events. MatchScript may drop one type-1 script when CheckIsPrivate answers
- * true for the mock user. SimilartyCompare tests a script against the live
- * page through Recognizer and needs context set by one of the two entry points.
+ * true for the mock user. SimilartyCompare tests a script against the live page through Recognizer
+ * and needs context set by one of the two entry points.
  */
 using System;
 using System.Collections.Generic;
