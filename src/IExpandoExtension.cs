@@ -16,7 +16,7 @@ namespace AutoRobo.ClientLib.PageHooks
         /// </summary>
         public static bool Contain(this IExpando expando, string key)
         {
-            var pi = ((IExpando)expando).GetProperty(key, System.Reflection.BindingFlags.Instance);
+            var pi = expando.GetProperty(key, System.Reflection.BindingFlags.Instance);
             if (pi == null)
             {
                 var fi = expando.GetField(key, System.Reflection.BindingFlags.Instance);
@@ -69,7 +69,7 @@ namespace AutoRobo.ClientLib.PageHooks
         {
             // The property is read with no index arguments. The field is tried only when no
             // property with that name exists.
-            var pi = ((IExpando)expando).GetProperty(key, System.Reflection.BindingFlags.Instance);
+            var pi = expando.GetProperty(key, System.Reflection.BindingFlags.Instance);
             if (pi == null)
             {
                 var fi = expando.GetField(key, System.Reflection.BindingFlags.Instance);
