@@ -11,7 +11,6 @@ namespace AutoRobo.ClientLib.PageHooks
     public class SchemaObjectSelect : Form
     {
         readonly ListBox _list = new ListBox { Dock = DockStyle.Fill, DisplayMember = "Name" };
-        readonly CheckBox _appendOutLink = new CheckBox { Text = "Append out link", Dock = DockStyle.Bottom };
 
         public SchemaObjectSelect(string modelId, List<SchemaObject> schemaObjects)
         {
@@ -27,7 +26,7 @@ namespace AutoRobo.ClientLib.PageHooks
                 SchemaObjectId = ((SchemaObject)_list.SelectedItem).Id;
                 DialogResult = DialogResult.OK;
             };
-            Controls.AddRange(new Control[] { _list, _appendOutLink, ok, cancel });
+            Controls.AddRange(new Control[] { _list, ok, cancel });
             AcceptButton = ok;
             CancelButton = cancel;
         }
@@ -35,7 +34,5 @@ namespace AutoRobo.ClientLib.PageHooks
         public FakeHttpContext Context { get; set; }
 
         public string SchemaObjectId { get; private set; }
-
-        public bool AppendOutLink { get { return _appendOutLink.Checked; } }
     }
 }

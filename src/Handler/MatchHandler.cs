@@ -42,9 +42,8 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
         private IResult MatchScript(string url)
         {
             var allScripts = new List<ScriptObject>(GetWebSiteList(url));
-            foreach (var item in allScripts)
+            foreach (var script in allScripts)
             {
-                var script = item;
                 // Only scripts whose ScriptType converts to 1 are checked with the server. The
                 // break after Remove ends the loop, because continuing a foreach over a List after
                 // changing it throws InvalidOperationException, so at most one script is removed

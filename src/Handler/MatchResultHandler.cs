@@ -71,7 +71,6 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
             if (frm.ShowDialog() == DialogResult.OK)
             {
                 schemaObjectId = frm.SchemaObjectId;
-                bool appendOutLink = frm.AppendOutLink;
             }
             frm.Dispose();
             if (schemaObjectId == "-1")
@@ -156,11 +155,8 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
                 return;
             }
             var actionXmlSet = new ModelSet(new CustomScriptWriteRepository(Identity.UserId, _memberScriptId), context);
-            IHTMLElement pElement = null;
-            foreach (var item in elementList)
+            foreach (var pElement in elementList)
             {
-                var currElement = item;
-                pElement = currElement;
                 var ty = ActionElementBase.TagStringToElementType(pElement);
                 // A button becomes a click, a select a select by value, an input typing with
                 // XPathFinder off, and a link a double click. Any other element type is skipped
