@@ -25,7 +25,7 @@ namespace Example
         {
             if (args.Length < 3)
             {
-                Console.Error.WriteLine("Usage: Example.exe <Handler|SimilartyCompare|Values> <page.html> <url> [Key=Value]... [--click xpath]... [--no-mock-user]");
+                Console.Error.WriteLine("Usage: Example.exe <Handler|SimilarityCompare|Values> <page.html> <url> [Key=Value]... [--click xpath]... [--no-mock-user]");
                 return 2;
             }
             var expando = new Expando();
@@ -83,12 +83,12 @@ namespace Example
         /// <summary>HandleRequest for a page load, Process for an event (EventType) or a handler without HandleRequest.</summary>
         public static object Call(string handlerName, FakeHttpContext context, Expando expando)
         {
-            if (handlerName == "SimilartyCompare")
+            if (handlerName == "SimilarityCompare")
             {
                 var handler = new MatchHandler();
                 handler.Process(context, expando);
                 var values = expando.GetProperties(0).ToDictionary(p => p.Name, p => p.GetValue(expando, null));
-                return handler.SimilartyCompare(JsonConvert.DeserializeObject<ScriptObject>(JsonConvert.SerializeObject(values)));
+                return handler.SimilarityCompare(JsonConvert.DeserializeObject<ScriptObject>(JsonConvert.SerializeObject(values)));
             }
             var instance = Activator.CreateInstance(typeof(MatchHandler).Assembly.GetType(typeof(MatchHandler).Namespace + "." + handlerName, true));
             var requestHandler = instance as IRequestHandler;

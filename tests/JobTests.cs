@@ -82,7 +82,7 @@ public class JobTests
     [InlineData("4", "12", false)]
     public void J2_EachRecognizerAnswersForThePage(string pageRecognize, string similarity, bool expected)
     {
-        Assert.Equal(expected, Call("SimilartyCompare", Shop, Form, "PageRecognize=" + pageRecognize, "Similarity=" + similarity));
+        Assert.Equal(expected, Call("SimilarityCompare", Shop, Form, "PageRecognize=" + pageRecognize, "Similarity=" + similarity));
     }
 
     [Fact]

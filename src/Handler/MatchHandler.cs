@@ -3,7 +3,7 @@
  * model of a DefaultView with Continue set to false. HandleRequest stores the request and its
  * context before matching, and Process reaches MatchScript only for the MatchResult and
  * MatchResultIfError events. MatchScript may drop one type-1 script when CheckIsPrivate answers
- * true for the mock user. SimilartyCompare tests a script against the live page through Recognizer
+ * true for the mock user. SimilarityCompare tests a script against the live page through Recognizer
  * and needs context set by one of the two entry points.
  */
 using System;
@@ -33,7 +33,7 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
         public IResult HandleRequest(IRequest req)
         {
             _Req = req;
-            // SimilartyCompare hands context to the recognizers, so it is set here before any
+            // SimilarityCompare hands context to the recognizers, so it is set here before any
             // matching.
             context = req.HttpContext;
             return MatchScript(req.Url);
@@ -109,7 +109,7 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
             {
                 // A script is kept only when its recognizer finds it on the page; a null input
                 // gives null and an empty one gives an empty list.
-                isMatch = SimilartyCompare(webSiteScriptObject);
+                isMatch = SimilarityCompare(webSiteScriptObject);
                 if (isMatch)
                 {
                     l.Add(webSiteScriptObject);
@@ -119,7 +119,7 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
             return l;
         }
 
-        public bool SimilartyCompare(ScriptObject so)
+        public bool SimilarityCompare(ScriptObject so)
         {
             bool isMatch;
             // PageRecognize is converted to a short and cast to PageRecognizeEnum, which picks the

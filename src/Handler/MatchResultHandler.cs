@@ -55,7 +55,7 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
                 return new EmptyResult();
             }
 
-            var sl = ServerApiInvoker.Get_shcema_objects(Identity.UserId, _memberScriptId);
+            var sl = ServerApiInvoker.Get_schema_objects(Identity.UserId, _memberScriptId);
             // When there are no schema objects for this user and script, the model page opens in a
             // new window instead of recording.
             if (sl.Count == 0)

@@ -49,10 +49,10 @@ namespace AutoRobo.ClientLib.PageHooks.Handler
         {
             // Only an exact match with the fixed text counts as active. Any other value, including
             // a missing key read as an empty string, gives false.
-            var isActiveStr = expando.GetString("CheckingMail") == "已收到验证邮件";
+            var isActiveMail = expando.GetString("CheckingMail") == "已收到验证邮件";
             var ci = ServiceLocator.Instance.GetService<ICustomIdentity>();
-            ci.MockUser.IsActiveMail = isActiveStr;
-            ServerApiInvoker.PostEmailRegisterStatue(ci.MockUser.Id, isActiveStr);
+            ci.MockUser.IsActiveMail = isActiveMail;
+            ServerApiInvoker.PostEmailRegisterStatus(ci.MockUser.Id, isActiveMail);
             var hand = new MatchHandler();
             return hand.HandleRequest(new UrlRequest { Url = context.PageUrl, HttpContext = context });
         }

@@ -40,7 +40,7 @@ namespace AutoRobo.WebApi
             return JsonConvert.DeserializeObject<List<ScriptObject>>(Get("api/scripts?Domain={0}", domain));
         }
 
-        public static List<SchemaObject> Get_shcema_objects(string userId, string scriptId)
+        public static List<SchemaObject> Get_schema_objects(string userId, string scriptId)
         {
             return JsonConvert.DeserializeObject<List<SchemaObject>>(Get("api/schemaobjects?userId={0}&scriptId={1}", userId, scriptId));
         }
@@ -57,7 +57,7 @@ namespace AutoRobo.WebApi
             Post("api/RecordMark", new Dictionary<string, string> { { "UserId", userId }, { "ScriptId", scriptId }, { "ActionXml", actionXml } });
         }
 
-        public static void PostEmailRegisterStatue(string userId, bool isActiveMail)
+        public static void PostEmailRegisterStatus(string userId, bool isActiveMail)
         {
             Post("api/EmailRegisterStatue", new Dictionary<string, string> { { "UserId", userId }, { "IsActiveMail", isActiveMail.ToString() } });
         }

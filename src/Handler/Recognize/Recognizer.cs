@@ -1,6 +1,6 @@
 /*
  * Builds the page recognizer for a PageRecognizeEnum value (Keyword, CssStyle, XPath or HashCode)
- * and gives it the context it reads the page from. MatchHandler.SimilartyCompare calls this inside
+ * and gives it the context it reads the page from. MatchHandler.SimilarityCompare calls this inside
  * a try block, so an exception raised here is logged there and treated as no match.
  */
 using AutoRobo.ClientLib.PageHooks.Models;
