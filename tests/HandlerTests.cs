@@ -16,7 +16,7 @@ using Newtonsoft.Json.Linq;
 using Util;
 using Xunit;
 
-public class JobTests
+public class HandlerTests
 {
     static readonly StubServer.StubServer Server;
     static readonly string Pages = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pages");
@@ -25,7 +25,7 @@ public class JobTests
     FakeHttpContext _context;
     readonly SignInIdentity _identity = new SignInIdentity(true);
 
-    static JobTests()
+    static HandlerTests()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -36,7 +36,7 @@ public class JobTests
         StringHelper.Domain = "http://127.0.0.1:" + port;
     }
 
-    public JobTests() { ServiceLocator.Instance.Register<ICustomIdentity>(_identity); }
+    public HandlerTests() { ServiceLocator.Instance.Register<ICustomIdentity>(_identity); }
 
     object Call(string handler, string url, string page, params string[] values)
     {
@@ -52,7 +52,7 @@ public class JobTests
     static string Read(string path) { return HttpRequestWapper.GetData(StringHelper.Domain + "/" + path, "t"); }
 
     [Fact]
-    public void J1_MatchesTheDomainScriptsWithoutThePrivateOne_OnlyForMatchEvents_CachedPerDomain()
+    public void MatchesTheDomainScriptsWithoutThePrivateOne_OnlyForMatchEvents_CachedPerDomain()
     {
         var result = (IResult)Call("MatchHandler", Shop, Form);
         Assert.IsType<DefaultView>(result);
@@ -80,20 +80,20 @@ public class JobTests
     [InlineData("3", "//[", false)]
     [InlineData("4", "12|-176232096", true)]
     [InlineData("4", "12", false)]
-    public void J2_EachRecognizerAnswersForThePage(string pageRecognize, string similarity, bool expected)
+    public void EachRecognizerAnswersForThePage(string pageRecognize, string similarity, bool expected)
     {
         Assert.Equal(expected, Call("SimilarityCompare", Shop, Form, "PageRecognize=" + pageRecognize, "Similarity=" + similarity));
     }
 
     [Fact]
-    public void J3_StopsWhereTheRootDomainHasNoStaff()
+    public void StopsWhereTheRootDomainHasNoStaff()
     {
         Assert.True(((IResult)Call("PageHandler", Shop, Form)).Continue);
         Assert.False(((IResult)Call("PageHandler", "http://blog.test/", Form)).Continue);
     }
 
     [Fact]
-    public void J4_RecordsTheClickedElementsAndReplaysThemOnAnEmptyPage()
+    public void RecordsTheClickedElementsAndReplaysThemOnAnEmptyPage()
     {
         const string script = "MatchScript={\"Id\":\"r1\",\"ModelId\":\"-1\"}";
         Call("MatchResultHandler", Shop, Form, script);
@@ -109,7 +109,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_AShortMarkIsNotReplayedAndAnEndClickWithoutScriptIdSavesNothing()
+    public void AShortMarkIsNotReplayedAndAnEndClickWithoutScriptIdSavesNothing()
     {
         ServerApiInvoker.PostRecordMark("u1", "r2", "<Actions/>");
         Call("MatchResultHandler", Shop, Blank, "MatchScript={\"Id\":\"r2\"}");
@@ -123,7 +123,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_ANewRecordingDropsTheClicksOfOneThatEndedWithoutTheMarker()
+    public void ANewRecordingDropsTheClicksOfOneThatEndedWithoutTheMarker()
     {
         var handler = new MatchResultHandler();
         _context = Program.Open(File.ReadAllText(Path.Combine(Pages, Form)), Shop);
@@ -162,7 +162,7 @@ public class JobTests
     [InlineData(true, true, "user=bob note=from model m1 city=c")]
     [InlineData(false, true, "user=alice note= city=b")]
     [InlineData(true, false, "user=alice note= city=b")]
-    public void J4_TheChosenSchemaObjectRunsTheModel(bool ok, bool mockUser, string form)
+    public void TheChosenSchemaObjectRunsTheModel(bool ok, bool mockUser, string form)
     {
         ServiceLocator.Instance.Register<ICustomIdentity>(new SignInIdentity(mockUser));
         using (Answer(ok))
@@ -172,14 +172,14 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_WithoutSchemaObjectsTheModelPageOpens()
+    public void WithoutSchemaObjectsTheModelPageOpens()
     {
         Call("MatchResultHandler", Shop, Form, "MatchScript={\"Id\":\"s2\",\"ModelId\":\"m2\"}");
         Assert.Equal(StringHelper.Domain + "/api/model/m2", _context.Windows.Single().LocationUrl);
     }
 
     [Fact]
-    public void J5_RunsTheRegisterScriptsWithTracingOff()
+    public void RunsTheRegisterScriptsWithTracingOff()
     {
         var result = (IResult)Call("RegisterHandler", Shop, Blank, "MatchScript={\"Id\":\"s5\"}");
         _context.CoreBrowser.DoEvents();
@@ -190,7 +190,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_PostsTheRegistrationAndRematches()
+    public void PostsTheRegistrationAndRematches()
     {
         var result = Call("RegisterResultHandler", Shop, Form, "MatchScript={\"Id\":\"s5\",\"WebSiteId\":\"w1\"}", "SpecifyValue=j6");
         Assert.Equal("s2,s5", Ids(result));
@@ -199,7 +199,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_TypesTheMockUsersEmail()
+    public void TypesTheMockUsersEmail()
     {
         Assert.IsType<RegisterEmailResultView>(Call("RegisterEmailHandler", Shop, Form));
         _context.CoreBrowser.DoEvents();
@@ -209,7 +209,7 @@ public class JobTests
     [Theory]
     [InlineData("已收到验证邮件", true)]
     [InlineData("true", false)]
-    public void J8_StoresWhetherTheMailArrived(string checkingMail, bool active)
+    public void StoresWhetherTheMailArrived(string checkingMail, bool active)
     {
         Assert.Equal("s2,s5", Ids(Call("RegisterEmailResultHandler", Shop, Form, "CheckingMail=" + checkingMail)));
         Assert.Equal(active, _identity.MockUser.IsActiveMail);
@@ -217,7 +217,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_ReadsThePropertyBeforeTheFieldAndDefaults()
+    public void ReadsThePropertyBeforeTheFieldAndDefaults()
     {
         var expando = new Expando();
         expando.SetField("N", "1");
