@@ -192,10 +192,10 @@ public class HandlerTests
     [Fact]
     public void PostsTheRegistrationAndRematches()
     {
-        var result = Call("RegisterResultHandler", Shop, Form, "MatchScript={\"Id\":\"s5\",\"WebSiteId\":\"w1\"}", "SpecifyValue=j6");
+        var result = Call("RegisterResultHandler", Shop, Form, "MatchScript={\"Id\":\"s5\",\"WebSiteId\":\"w1\"}", "SpecifyValue=newuser");
         Assert.Equal("s2,s5", Ids(result));
         Assert.True(_context.EnableTracing);
-        Assert.Contains("\"UserId\":\"mu1\",\"ScriptId\":\"s5\",\"SpecifyValue\":\"j6\"", Read("api/RegisterAccountMatch?SpecifyValue=j6"));
+        Assert.Contains("\"UserId\":\"mu1\",\"ScriptId\":\"s5\",\"SpecifyValue\":\"newuser\"", Read("api/RegisterAccountMatch?SpecifyValue=newuser"));
     }
 
     [Fact]
